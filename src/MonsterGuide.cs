@@ -106,12 +106,12 @@ namespace EvreVan.REPO.MonsterGuide
         }
 
         /// <summary>
-        /// UnpatchSelf removes only patches made under this instance's Harmony id. Clearing the set
-        /// lets a later scan patch the same methods again.
+        /// UnpatchAll given this instance's own Harmony id removes only the patches it made. Clearing
+        /// the set lets a later scan patch the same methods again.
         /// </summary>
         internal static void Unpatch()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(_harmony.Id);
             PatchedMethods.Clear();
         }
 
