@@ -51,14 +51,14 @@ namespace MonsterGuide.Tests
         {
             using TestGame game = new TestGame();
             Directory.CreateDirectory(Path.GetDirectoryName(game.NotesPath));
-            File.WriteAllText(game.NotesPath, "{ \"ghost\": \"Was here\" }");
+            File.WriteAllText(game.NotesPath, "{ \"ghost\": \"Was here\", \"apex-predator\": \"Fast\" }");
             game.Start();
             var output = game.Frames("press F6", "click Notes / My Notes", "click ghost (missing data)  *");
             Assert.Contains("label: This note belongs to a monster id that is not in the current data file. It is kept here so edits to monsters.json do not delete player notes.", output);
             Assert.Contains("field MonsterGuideTextInputNotes: Was here", output);
 
             output = game.Frames("type MonsterGuideTextInputNotesSearch apex-");
-            Assert.Contains("button: Apex Predator", output);
+            Assert.Contains("button: Apex Predator  *", output);
             Assert.DoesNotContain("button: ghost (missing data)  *", output);
         }
     }
