@@ -686,17 +686,15 @@ namespace EvreVan.REPO.MonsterGuide
     internal sealed class MonsterDataLoader
     {
         private readonly string _dataPath;
-        private readonly string _preferredDataPath;
         private readonly ManualLogSource _logger;
 
         /// <summary>
-        /// _preferredDataPath is where a default copy is written when no file is found; it is the
-        /// add-on's own Data folder.
+        /// _dataPath, in the add-on's own Data folder, is also where a default copy is written
+        /// when no file is found.
         /// </summary>
         internal MonsterDataLoader(string pluginDirectory, ManualLogSource logger)
         {
             _dataPath = Path.Combine(pluginDirectory, "Data", "monsters.json");
-            _preferredDataPath = _dataPath;
             _logger = logger;
         }
 
@@ -719,7 +717,7 @@ namespace EvreVan.REPO.MonsterGuide
                 MonsterGuideData fallback = LoadEmbeddedFallback("Monster data file missing. Embedded defaults loaded.");
                 // Runs after the defaults are loaded, so a write failure only logs and does not
                 // affect the returned data.
-                TryWriteEmbeddedDefault(_preferredDataPath);
+                TryWriteEmbeddedDefault(_dataPath);
                 LogLoadedCounts(fallback);
                 return fallback;
             }
