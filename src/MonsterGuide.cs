@@ -554,7 +554,7 @@ namespace EvreVan.REPO.MonsterGuide
                 // The unused texture is destroyed before the failure is cached.
                 if (!texture.LoadImage(bytes))
                 {
-                    UnityEngine.Object.Destroy(texture);
+                    Object.Destroy(texture);
                     _cache[fullPath] = null;
                     _logger.LogWarning($"[MonsterGuide] Could not decode image for {monster.name}: {fileName}");
                     return null;
@@ -582,7 +582,7 @@ namespace EvreVan.REPO.MonsterGuide
             {
                 if (texture != null)
                 {
-                    UnityEngine.Object.Destroy(texture);
+                    Object.Destroy(texture);
                 }
             }
 
