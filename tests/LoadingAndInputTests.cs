@@ -65,11 +65,12 @@ namespace MonsterGuide.Tests
         [Fact]
         public void ImagesLoadWithTheirSizeAndUnreadableOrUnsafeOnesGiveNull()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
+            string parent = Directory.CreateTempSubdirectory().FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(parent, "Images")).FullName;
             File.WriteAllBytes(Path.Combine(folder, "gnome.png"), TestGame.Png);
             File.WriteAllBytes(Path.Combine(folder, "robe.jpg"), TestGame.Jpeg);
             File.WriteAllBytes(Path.Combine(folder, "broken.png"), new byte[] { 1, 2, 3 });
-            File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(folder), "x.png"), TestGame.Png);
+            File.WriteAllBytes(Path.Combine(parent, "x.png"), TestGame.Png);
             File.WriteAllBytes(Path.Combine(folder, "x.gif"), TestGame.Png);
             ImageLoader images = new ImageLoader(folder, Logger);
             List<MonsterRecord> monsters = new List<MonsterRecord>
